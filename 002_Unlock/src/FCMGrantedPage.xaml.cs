@@ -1,0 +1,46 @@
+using System;
+using Xamarin.Forms;
+using Newtonsoft.Json;
+using System.Diagnostics;
+using System.Globalization;
+
+namespace Unlock
+{
+    public partial class FCMGrantedPage : ContentPage
+    {
+        /// <summary>
+        /// Overwrites the Chinese placeholder texts from the XAML.
+        /// </summary>
+        public FCMGrantedPage()
+        {
+            InitializeComponent();
+            dynamic lc = null;
+            // Culture matching goes by the lowercased DisplayName text, so it only works where
+            // that name is in English; a localized display name falls through to English. The
+            // Traditional check must come before the plain "chinese" check, or Traditional locales
+            // would get Simplified texts.
+            if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 && CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
+            {
+                lc = JsonConvert.DeserializeObject(lang.TCLangJson);
+            }
+            else if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
+            {
+                lc = JsonConvert.DeserializeObject(lang.SCLangJson);
+            }
+            else
+            {
+                lc = JsonConvert.DeserializeObject(lang.ENLangJson);
+            }
+            // The casts fail at runtime if a key is absent from the chosen JSON, since the dynamic
+            // member then yields null-typed JToken access.
+            FCMUnlockGrantedLabel.Text = (string)lc.FCMUnlockGrantedLabel;
+            Close.Text = (string)lc.Finish;
+            Hints.Text = (string)lc.Hints;
+            FCMGrantedR1.Text = (string)lc.FCMGrantedHint1;
+        }
+        public void CloseApp(object sender, EventArgs e)
+        {
+            System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
+        }
+    }
+}
