@@ -31,6 +31,8 @@ using Android.Hardware.Fingerprints;
 using Android.Hardware.Biometrics;
 using static Android.Hardware.Biometrics.BiometricPrompt;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Unlock.Droid.FingerPrint_Android))]
+
 namespace Unlock.Droid
 {
 	public partial class Resource
@@ -254,7 +256,7 @@ namespace Unlock.Droid
             }
             else
             {
-                Activity currenActivity = MainActivity.context;
+                Activity currenActivity = (Activity)MainActivity.context;
                 SharedLibrary.passCodeChecking = false;
 
 
@@ -361,7 +363,7 @@ namespace Unlock.Droid
         public static void UnsupportedHardware()
         {
             builder = new Android.App.AlertDialog.Builder(MainActivity.context);
-            LayoutInflater inflater = (LayoutInflater)MainActivity.context.GetSystemService(MainActivity.context.LayoutInflaterService);
+            LayoutInflater inflater = (LayoutInflater)MainActivity.context.GetSystemService(Context.LayoutInflaterService);
             var view = inflater.Inflate(Resource.Layout.customdialoglayoutFinger, null);
             builder.SetView(view);
             dialogView = builder.Show();
@@ -402,7 +404,7 @@ namespace Unlock.Droid
             fingerprintManager.Authenticate(cryptoObject.BuildCryptoObject(), 0,
                                              CancellationSignal, new MyAuthCallbackSample(), null);
             builder = new Android.App.AlertDialog.Builder(MainActivity.context);
-            LayoutInflater inflater = (LayoutInflater)MainActivity.context.GetSystemService(MainActivity.context.LayoutInflaterService);
+            LayoutInflater inflater = (LayoutInflater)MainActivity.context.GetSystemService(Context.LayoutInflaterService);
             var view = inflater.Inflate(Resource.Layout.customdialoglayoutFinger, null);
             builder.SetView(view);
             dialogView = builder.Show();

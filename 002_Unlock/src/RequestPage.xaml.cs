@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using Unlock.Properties;
 using System.Security.Cryptography;
 using System.Text;
 
