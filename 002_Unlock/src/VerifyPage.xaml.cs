@@ -296,6 +296,7 @@ System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf(
                 // Exceptions from the request or from reading the body end up here. The exception
                 // is logged after the alert is dismissed.
                 await DisplayAlert(ConnectFail, ConnectFailContent + "\n", OKText);
+                ResetButton();
                 System.Console.WriteLine(ex);
             }
         }

@@ -111,8 +111,13 @@ namespace ServerStandIn
             switch (path.StartsWith(Scripts) ? path.Substring(Scripts.Length) : path)
             {
                 case "SMSRestriction.php":
+                    // A success takes the login's SMS slot for 120 s.
                     double wait = login == null ? 0 : 120 - (now - login.LastSms).TotalSeconds;
-                    return wait > 0 ? "wait-" + Math.Ceiling(wait) : "success";
+                    if (wait > 0)
+                        return "wait-" + Math.Ceiling(wait);
+                    if (login != null)
+                        login.LastSms = now;
+                    return "success";
                 case "suspiciouscheck.php":
                     return login != null && login.Suspended ? "suspended" : "normal";
                 case "api.php" when form["cmd"] == "key":
@@ -126,7 +131,6 @@ namespace ServerStandIn
                         return "reject_request_limit";
                     login.Otp = random.Next(1000000).ToString("D6");
                     login.OtpExpires = now + FiveMinutes;
-                    login.LastSms = now;
                     Send("SMS to " + login.Phone + " (login " + login.Id + "): Your one-time passcode is " + login.Otp + ", valid for 5 minutes.");
                     return "success";
                 case "api.php" when form["cmd"] == "check":

@@ -87,6 +87,16 @@ namespace Unlock.Tests
 
         public void Alert(bool accept) => Assert.True(Phone.AnswerAlert(accept), "no alert:\n" + Phone.Screen());
 
+        /// <summary>A call to the server as another client makes it, such as the trading platform.</summary>
+        public string Post(string path, params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2)
+                form[pairs[i]] = pairs[i + 1];
+            using (var client = new System.Net.Http.HttpClient())
+                return client.PostAsync(Url + path, new System.Net.Http.FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
+        }
+
         /// <summary>The last OTP the server sent by SMS to a login.</summary>
         public string Otp(string login)
         {

@@ -100,7 +100,11 @@ namespace PhoneStandIn
             {
                 Looper = new Looper(Culture);
                 MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) => alerts.Add(alert));
-                watcher = new System.Threading.Timer(_ => Print(false), null, 200, 200);
+                watcher = new System.Threading.Timer(_ =>
+                {
+                    Print(false);
+                    watcher.Change(200, System.Threading.Timeout.Infinite);
+                }, null, 200, System.Threading.Timeout.Infinite);
             }
             var intent = new Intent(ApplicationContext, App.LauncherActivity);
             foreach (var extra in extras ?? new Dictionary<string, string>())

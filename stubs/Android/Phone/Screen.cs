@@ -169,7 +169,7 @@ namespace PhoneStandIn
             {
                 if (!Execute(line.Trim()))
                     Out?.WriteLine("? " + line);
-                Print(true);
+                Print(line.Trim() == "screen");
             }
             Quit();
         }

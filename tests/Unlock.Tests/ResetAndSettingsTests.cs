@@ -1,0 +1,90 @@
+using Xunit;
+
+namespace Unlock.Tests
+{
+    public class ResetAndSettingsTests
+    {
+        [Theory]
+        [InlineData("1002", true)]
+        [InlineData("9999", false)]
+        public void ThePasswordResetSendsTheEmailOfAKnownLoginAndReturnsToTheWelcomeScreen(string login, bool known)
+        {
+            using (var app = new AppOnPhone())
+            {
+                app.Tap("ResetPasswordButton");
+                app.WaitFor("== ResetPasswordPage ==", "[button ReqesutButton: Reset Password]");
+                app.Type("AccountEntry", login);
+                app.Tap("ReqesutButton");
+                app.WaitFor("An email has been sent to your registered email address if the Login ID is valid.");
+                Assert.Equal(known, app.Server.Outbox.Exists(line => line.StartsWith("E-mail to lee.siu.ming@example.com")));
+                app.Alert(true);
+                app.WaitFor("== MainPage ==");
+            }
+        }
+
+        [Theory]
+        [InlineData(null, "-- alert: Request Failed --", "Please input a valid Login ID.")]
+        [InlineData("1002", "-- alert: Connection Failure --", "Please confirm if your device is connected to a stable network.")]
+        public void WithoutALoginIdOrAConnectionThePasswordResetShowsItsAlertAndStays(string login, string title, string message)
+        {
+            using (var app = new AppOnPhone())
+            {
+                app.Tap("ResetPasswordButton");
+                if (login != null)
+                    app.Type("AccountEntry", login);
+                app.StopServer();
+                app.Tap("ReqesutButton");
+                app.WaitFor(title, message);
+                app.Alert(true);
+                app.WaitFor("== ResetPasswordPage ==", "[button ReqesutButton: Reset Password]\n");
+            }
+        }
+
+        [Fact]
+        public void SettingsAreDisabledUntilALoginIsKept()
+        {
+            using (var app = new AppOnPhone())
+            {
+                app.Tap("Setting");
+                app.WaitFor("== ConfigurationPage ==", "[picker LoginNotifyOnOff: Active | *Inactive*] (disabled)", "[picker LoginNotifyMaxNumber: *5* | 10 | 15 | Unlimited] (disabled)");
+                Assert.False(app.Phone.Pick("LoginNotifyOnOff", 0));
+                app.Tap("Home");
+                app.WaitFor("== MainPage ==");
+            }
+        }
+
+        [Fact]
+        public void SettingsShowTheServersValuesAndSendChanges()
+        {
+            using (var app = new AppOnPhone())
+            {
+                app.RequestOtp("1001");
+                app.Post("NotificationSystem_Live/verification/FCMUnlockSetClientConfig.php", "account", "1001", "active", "Off", "maxNumber", "10");
+                app.Start();
+                app.Tap("Setting");
+                app.WaitFor("[picker LoginNotifyOnOff: Active | *Inactive*]\n", "[picker LoginNotifyMaxNumber: 5 | *10* | 15 | Unlimited]\n");
+                Assert.True(app.Phone.Pick("LoginNotifyOnOff", 0));
+                Assert.True(app.Phone.Pick("LoginNotifyMaxNumber", 3));
+                for (int i = 0; i < 100 && !app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001").Contains("Unlimited"); i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.Equal("{\"Active\":\"On\",\"MaxNotifyLimit\":\"Unlimited\"}", app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001"));
+            }
+        }
+
+        [Fact]
+        public void WithTheServerStoppedSettingsShowTheErrorAndGoHome()
+        {
+            using (var app = new AppOnPhone())
+            {
+                app.RequestOtp("1001");
+                app.StopServer();
+                app.Start();
+                app.Tap("Setting");
+                app.WaitFor("-- alert: Exception: --");
+                app.Alert(true);
+                app.Tap("Home");
+                app.WaitFor("== MainPage ==");
+            }
+        }
+    }
+}
