@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using PhoneStandIn;
@@ -17,52 +16,44 @@ namespace Unlock.Tests
 {
     /// <summary>
     /// The app started from MainActivity on a phone, against the server stand-in on a free loopback
-    /// port, in a fresh data folder. Each start is a new run of the app: its static state is made
-    /// anew, as a process restart does.
+    /// port, in a fresh data folder. Each start of the app runs in an application domain of its own,
+    /// as an app runs in a process of its own: what a stopped run left behind can't reach the next.
     /// </summary>
     public sealed class AppOnPhone : IDisposable
     {
         readonly string dataFolder = Path.Combine(Path.GetTempPath(), "unlock-phone-" + Guid.NewGuid().ToString("N"));
+        AppDomain domain;
 
         public AppOnPhone(string language = "en-US", int apiLevel = 29, string fingerprint = "enrolled", string playServices = "present")
-        {
-            int port = FreePort();
-            Server = new VerificationServer(port, TextWriter.Null);
-            Url = Server.BaseUrl;
-            Start(language, apiLevel, fingerprint, playServices);
-        }
-
-        public VerificationServer Server { get; private set; }
-        public string Url { get; }
-        public Phone Phone { get; private set; }
-
-        static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            return port;
+            Server = new VerificationServer(port, TextWriter.Null);
+            Start(language, apiLevel, fingerprint, playServices);
         }
+
+        public VerificationServer Server { get; }
+        public string Url => Server.BaseUrl;
+        public PhoneProcess Phone { get; private set; }
 
         /// <summary>Starts the app, or starts it again after a restart, on the same phone data.</summary>
-        public void Start(string language = "en-US", int apiLevel = 29, string fingerprint = "enrolled", string playServices = "present", IDictionary<string, string> extras = null)
+        public void Start(string language = "en-US", int apiLevel = 29, string fingerprint = "enrolled", string playServices = "present", Dictionary<string, string> extras = null)
         {
-            Phone?.Quit();
-            foreach (Type type in new[] { typeof(SharedLibrary), typeof(Droid.MainActivity), typeof(Droid.MainActivity).Assembly.GetType("Unlock.Droid.FingerPrint_Android") })
-                Restart(type);
-            SharedLibrary.SelectedHostUrl = Url + "NotificationSystem_Live/verification/";
-            SharedLibrary.ResetPasswordUrl = Url + "api/mt4-generate-password-reset-email-proc-api";
-            Phone = new Phone(language, apiLevel, fingerprint, playServices, dataFolder) { Out = null };
-            Phone.Launch(typeof(Droid.MainActivity).Assembly, extras);
+            Quit();
+            domain = AppDomain.CreateDomain("app", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            Phone = (PhoneProcess)domain.CreateInstanceAndUnwrap(typeof(PhoneProcess).Assembly.FullName, typeof(PhoneProcess).FullName);
+            Phone.Launch(Url, language, apiLevel, fingerprint, playServices, dataFolder, extras);
         }
 
-        static void Restart(Type type)
+        void Quit()
         {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!field.IsLiteral && !field.IsInitOnly)
-                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
-            type.TypeInitializer?.Invoke(null, null);
+            if (domain == null)
+                return;
+            Assert.Equal("", Phone.Crashes());
+            Phone.Quit();
+            domain = null;
         }
 
         /// <summary>Stops the server, as when the phone has no connection.</summary>
@@ -126,10 +117,46 @@ namespace Unlock.Tests
 
         public void Dispose()
         {
-            Phone.Quit();
+            Quit();
             Server.Dispose();
-            Assert.Empty(Phone.Looper.Crashes);
             Directory.Delete(dataFolder, true);
         }
+    }
+
+    /// <summary>The phone with the app, inside the app's own application domain.</summary>
+    public sealed class PhoneProcess : MarshalByRefObject
+    {
+        Phone phone;
+
+        public void Launch(string url, string language, int apiLevel, string fingerprint, string playServices, string dataFolder, Dictionary<string, string> extras)
+        {
+            SharedLibrary.SelectedHostUrl = url + "NotificationSystem_Live/verification/";
+            SharedLibrary.ResetPasswordUrl = url + "api/mt4-generate-password-reset-email-proc-api";
+            phone = new Phone(language, apiLevel, fingerprint, playServices, dataFolder) { Out = null };
+            phone.Launch(typeof(Droid.MainActivity).Assembly, extras);
+        }
+
+        public void Quit() => phone.Quit();
+        public string Screen() => phone.Screen();
+        public bool Tap(string name) => phone.Tap(name);
+        public bool Type(string name, string text) => phone.Type(name, text);
+        public bool Pick(string name, int index) => phone.Pick(name, index);
+        public bool AnswerAlert(bool accept) => phone.AnswerAlert(accept);
+        public bool Finger(string touch) => phone.Finger(touch);
+        public void Enroll() => phone.Enroll();
+        public void Push(string title, Dictionary<string, string> data) => phone.Push(title, data).Wait();
+        public string AndroidId => phone.AndroidId;
+        public string PushToken => phone.PushToken;
+        public string[] Activities => phone.Activities.ToArray();
+        public bool HasChannel(string id) => phone.Notifications.Channels.ContainsKey(id);
+        public string Crashes() => string.Join("\n", phone.Looper.Crashes);
+
+        /// <summary>A static field of SharedLibrary.</summary>
+        public string Shared(string field) => typeof(SharedLibrary).GetField(field).GetValue(null)?.ToString();
+
+        /// <summary>A property the app keeps in Application.Properties.</summary>
+        public string Property(string key) => phone.Looper.Invoke(() => phone.FormsApp.Properties.TryGetValue(key, out object value) ? value.ToString() : null);
+
+        public override object InitializeLifetimeService() => null;
     }
 }

@@ -10,12 +10,12 @@ namespace Unlock.Tests
             using (var app = new AppOnPhone())
             {
                 app.WaitFor("== MainPage ==", "[button UnlockButton: Start to Verify]", "Reset MT4 Password", "1) You have an account with Northwind Brokerage;");
-                Assert.Equal(app.Phone.AndroidId, SharedLibrary.DeviceID);
-                Assert.Equal("en", SharedLibrary.DeviceLang);
-                Assert.True(app.Phone.Notifications.Channels.ContainsKey("Z321578"));
-                for (int i = 0; i < 100 && SharedLibrary.NotifyToken != app.Phone.PushToken; i++)
+                Assert.Equal(app.Phone.AndroidId, app.Phone.Shared("DeviceID"));
+                Assert.Equal("en", app.Phone.Shared("DeviceLang"));
+                Assert.True(app.Phone.HasChannel("Z321578"));
+                for (int i = 0; i < 100 && app.Phone.Shared("NotifyToken") != app.Phone.PushToken; i++)
                     System.Threading.Thread.Sleep(50);
-                Assert.Equal(app.Phone.PushToken, SharedLibrary.NotifyToken);
+                Assert.Equal(app.Phone.PushToken, app.Phone.Shared("NotifyToken"));
             }
         }
 
@@ -27,7 +27,7 @@ namespace Unlock.Tests
             using (var app = new AppOnPhone(language))
             {
                 app.WaitFor("[button UnlockButton: " + start + "]", reset);
-                Assert.Equal(deviceLang, SharedLibrary.DeviceLang);
+                Assert.Equal(deviceLang, app.Phone.Shared("DeviceLang"));
             }
         }
 
@@ -38,7 +38,7 @@ namespace Unlock.Tests
             {
                 app.WaitFor("== MainPage ==");
                 System.Threading.Thread.Sleep(300);
-                Assert.Equal("", SharedLibrary.NotifyToken);
+                Assert.Equal("", app.Phone.Shared("NotifyToken"));
                 Assert.Empty(app.Phone.Activities);
             }
         }
