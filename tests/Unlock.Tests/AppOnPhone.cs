@@ -88,6 +88,15 @@ namespace Unlock.Tests
                 return client.PostAsync(Url + path, new System.Net.Http.FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Waits until the server keeps this push configuration for login 1001.</summary>
+        public void WaitForConfig(string config)
+        {
+            string read = null;
+            for (int i = 0; i < 100 && read != config; i++, Thread.Sleep(50))
+                read = Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001");
+            Assert.Equal(config, read);
+        }
+
         /// <summary>The last OTP the server sent by SMS to a login.</summary>
         public string Otp(string login)
         {

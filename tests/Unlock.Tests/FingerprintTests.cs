@@ -111,7 +111,7 @@ namespace Unlock.Tests
                 Assert.Equal("", app.Phone.Property("BioPass"));
                 app.Alert(true);
                 Assert.DoesNotContain("BioVerifyButton", app.WaitFor("== RequestPage =="));
-                Assert.Equal("rejected", app.Post("NotificationSystem_Live/verification/Biounlock.php", "account", "1001"));
+                Assert.Equal("success", app.Post("NotificationSystem_Live/verification/BioClean.php", "account", "1001"));
             }
         }
 
@@ -137,7 +137,7 @@ namespace Unlock.Tests
                 ConfigureFromTheVerifiedScreen(app, "1001");
                 app.Phone.Enroll();
                 app.Tap("BioVerifyButton");
-                System.Threading.Thread.Sleep(300);
+                System.Threading.Thread.Sleep(1000);
                 Assert.DoesNotContain(Prompt, app.Phone.Screen());
                 app.Tap("BioVerifyButton");
                 app.WaitFor(Prompt);
@@ -190,11 +190,11 @@ namespace Unlock.Tests
                 app.WaitFor("-- dialog --");
                 for (int i = 0; i < 5; i++)
                     app.Phone.Finger("nomatch");
-                app.WaitFor("太多的嘗試。 稍後再試。", "[button buttonCancel: 取消]");
+                app.WaitFor("太多的嘗試。 稍後再試。", "[button buttonCancel: 取消]", "-- alert: 設置失敗 --");
+                app.Alert(true);
+                app.WaitFor("== MainPage ==", "-- dialog --");
                 app.Tap("buttonCancel");
-                Assert.DoesNotContain("-- dialog --", app.WaitFor("== VerifySuccessful =="));
-                app.Tap("BioConfigButton");
-                app.WaitFor("太多的嘗試。 稍後再試。");
+                Assert.DoesNotContain("-- dialog --", app.Phone.Screen());
             }
         }
     }

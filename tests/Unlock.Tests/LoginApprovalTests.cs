@@ -86,12 +86,13 @@ namespace Unlock.Tests
             using (var app = new AppOnPhone())
             {
                 app.Unlock("1001");
+                app.Post("NotificationSystem_Live/verification/FCMUnlockSetClientConfig.php", "account", "1001", "active", "On", "maxNumber", "15");
                 app.Tap("Reset");
                 app.Tap("Setting");
-                app.WaitFor("[picker LoginNotifyOnOff: *Active* | Inactive]\n");
+                app.WaitFor("[picker LoginNotifyOnOff: *Active* | Inactive]\n", "*15*");
+                System.Threading.Thread.Sleep(500);
                 Assert.True(app.Phone.Pick("LoginNotifyOnOff", 1));
-                for (int i = 0; i < 100 && !app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001").Contains("Off"); i++)
-                    System.Threading.Thread.Sleep(50);
+                app.WaitForConfig("{\"Active\":\"Off\",\"MaxNotifyLimit\":\"15\"}");
                 Assert.Equal("no push", app.Post("platform/login", "account", "1001"));
             }
         }

@@ -63,11 +63,11 @@ namespace Unlock.Tests
                 app.Start();
                 app.Tap("Setting");
                 app.WaitFor("[picker LoginNotifyOnOff: Active | *Inactive*]\n", "[picker LoginNotifyMaxNumber: 5 | *10* | 15 | Unlimited]\n");
+                System.Threading.Thread.Sleep(500);
                 Assert.True(app.Phone.Pick("LoginNotifyOnOff", 0));
+                app.WaitForConfig("{\"Active\":\"On\",\"MaxNotifyLimit\":\"10\"}");
                 Assert.True(app.Phone.Pick("LoginNotifyMaxNumber", 3));
-                for (int i = 0; i < 100 && !app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001").Contains("Unlimited"); i++)
-                    System.Threading.Thread.Sleep(50);
-                Assert.Equal("{\"Active\":\"On\",\"MaxNotifyLimit\":\"Unlimited\"}", app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001"));
+                app.WaitForConfig("{\"Active\":\"On\",\"MaxNotifyLimit\":\"Unlimited\"}");
             }
         }
 
