@@ -74,26 +74,21 @@ namespace Android.App
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
             Id = id;
-            Name = name;
         }
 
         public string Id { get; }
-        public string Name { get; }
         public string Description { get; set; }
     }
 
     public sealed class NotificationManager : Java.Lang.Object
     {
         public readonly Dictionary<string, NotificationChannel> Channels = new Dictionary<string, NotificationChannel>();
-        internal readonly List<Notification> Shown = new List<Notification>();
 
         public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
     }
 
     public sealed class Notification : Java.Lang.Object
     {
-        internal string ChannelId, Title, Text;
-        internal PendingIntent ContentIntent;
     }
 
     [Flags]
@@ -104,9 +99,7 @@ namespace Android.App
 
     public sealed class PendingIntent : Java.Lang.Object
     {
-        internal Intent Intent;
-
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent();
     }
 
     /// <summary>A dialog is on the phone's screen from Show until Dismiss.</summary>
@@ -182,13 +175,6 @@ namespace Android.Views
 
     public sealed class LayoutInflater : Java.Lang.Object
     {
-        readonly Context context;
-
-        internal LayoutInflater(Context context)
-        {
-            this.context = context;
-        }
-
         /// <summary>Builds the views of the app's layout file that has this resource id.</summary>
         public View Inflate(int resource, ViewGroup root) => Phone.Current.App.Inflate(resource);
     }

@@ -34,36 +34,21 @@ namespace AndroidX.Core.App
     {
         public sealed class Builder : Java.Lang.Object
         {
-            readonly Notification notification = new Notification();
-
             public Builder(Context context, string channelId)
             {
-                notification.ChannelId = channelId;
             }
 
-            public Builder SetContentTitle(string title)
-            {
-                notification.Title = title;
-                return this;
-            }
+            public Builder SetContentTitle(string title) => this;
 
-            public Builder SetContentText(string text)
-            {
-                notification.Text = text;
-                return this;
-            }
+            public Builder SetContentText(string text) => this;
 
             public Builder SetSmallIcon(int icon) => this;
 
             public Builder SetAutoCancel(bool autoCancel) => this;
 
-            public Builder SetContentIntent(PendingIntent intent)
-            {
-                notification.ContentIntent = intent;
-                return this;
-            }
+            public Builder SetContentIntent(PendingIntent intent) => this;
 
-            public Notification Build() => notification;
+            public Notification Build() => new Notification();
         }
     }
 
@@ -71,6 +56,9 @@ namespace AndroidX.Core.App
     {
         public static NotificationManagerCompat From(Context context) => new NotificationManagerCompat();
 
-        public void Notify(int id, Notification notification) => Phone.Current.Notifications.Shown.Add(notification);
+        /// <summary>Nothing in the app posts one: the phone shows no notification shade.</summary>
+        public void Notify(int id, Notification notification)
+        {
+        }
     }
 }

@@ -142,7 +142,7 @@ namespace Android.Content
             switch (name)
             {
                 case NotificationService: return Phone.Current.Notifications;
-                case LayoutInflaterService: return new Android.Views.LayoutInflater(this);
+                case LayoutInflaterService: return new Android.Views.LayoutInflater();
                 default: return null;
             }
         }
@@ -159,12 +159,9 @@ namespace Android.Content
 
         public Intent(Context context, Type type)
         {
-            Component = type;
         }
 
         public string Action { get; }
-
-        internal Type Component { get; }
 
         public Android.OS.Bundle Extras { get; internal set; }
 

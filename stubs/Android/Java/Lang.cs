@@ -58,8 +58,7 @@ namespace Java.IO
             this.path = path;
         }
 
-        /// <summary>Paths are those of the phone's own file system, its data folder.</summary>
-        public bool Exists() => System.IO.File.Exists(PhoneStandIn.Phone.Current.PathOnPhone(path));
+        public bool Exists() => System.IO.File.Exists(path);
     }
 }
 

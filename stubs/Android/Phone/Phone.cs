@@ -89,8 +89,6 @@ namespace PhoneStandIn
             return File.ReadAllText(file);
         }
 
-        internal string PathOnPhone(string path) => Path.Combine(DataFolder, "root", path.TrimStart('/'));
-
         /// <summary>Starts the app's launcher activity, with the extras of a notification if any.</summary>
         public void Launch(Assembly app, IDictionary<string, string> extras = null)
         {
@@ -233,8 +231,6 @@ namespace PhoneStandIn
             });
         }
 
-        public AlertArguments Alert => Looper.Invoke(() => alerts.FirstOrDefault());
-
-        public Page Page => Looper.Invoke(() => FormsApp?.MainPage is NavigationPage navigation ? navigation.CurrentPage : FormsApp?.MainPage);
+        Page Page => Looper.Invoke(() => FormsApp?.MainPage is NavigationPage navigation ? navigation.CurrentPage : FormsApp?.MainPage);
     }
 }
