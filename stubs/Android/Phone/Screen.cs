@@ -163,7 +163,7 @@ namespace PhoneStandIn
         /// <summary>Takes the user's commands, one a line, until "quit" or the end of the input.</summary>
         public void Run(TextReader input)
         {
-            Print(true);
+            Print(false);
             string line;
             while (!Closed && (line = input.ReadLine()) != null)
             {
