@@ -50,7 +50,7 @@ namespace PhoneStandIn
             foreach (AlertDialog dialog in Dialogs)
             {
                 text.AppendLine("-- dialog --");
-                foreach (var view in Descendants(dialog.View))
+                foreach (var view in dialog.View.Descendants())
                     if (view is Android.Widget.Button button)
                         text.AppendLine("[button " + button.IdName + ": " + button.Text + "]");
                     else if (view is Android.Widget.TextView label)
@@ -69,9 +69,6 @@ namespace PhoneStandIn
                 text.AppendLine("-- activity: " + activity + " --");
             return text.ToString();
         });
-
-        static IEnumerable<Android.Views.View> Descendants(Android.Views.View view) =>
-            view is Android.Views.ViewGroup group ? new[] { view }.Concat(group.Children.SelectMany(Descendants)) : new[] { view };
 
         static IEnumerable<Element> Visible(Element element)
         {
@@ -100,7 +97,7 @@ namespace PhoneStandIn
             if (alerts.Count > 0)
                 return false;
             foreach (AlertDialog dialog in Dialogs.ToList())
-                foreach (var view in Descendants(dialog.View))
+                foreach (var view in dialog.View.Descendants())
                     if (view is Android.Widget.Button button && (button.IdName == name || button.Text == name))
                     {
                         button.PerformClick();
