@@ -97,6 +97,7 @@ namespace Unlock.Droid
         public static AndroidX.Core.OS.CancellationSignal CancellationSignal;
         public static FingerprintManagerCompat fingerprintManager;
         public static bool FingerChecking = false;
+        private static Action SuccessAction, FailAction;
         private const string KEY_STORE_NAME = "AndroidKeyStore";
         private const string KEY_NAME = "BiometricKey";
         private const string REPLAY_ID = "22894";
@@ -114,12 +115,15 @@ namespace Unlock.Droid
         }
         /// <summary>
         /// This clears passCodeChecking and the fail count before each check, so the limit of five
-        /// applies per call.
+        /// applies per call. successAction runs on a match, failAction on the fifth failed read or
+        /// a lockout.
         /// </summary>
         public void FingerPrintChecking(Action successAction, Action failAction)
         {
             SharedLibrary.passCodeChecking = false;
             SharedLibrary.BioFailCount = 0;            
+            SuccessAction = successAction;
+            FailAction = failAction;
             // BiometricPrompt.Builder exists only from API 28 (P); older devices take the
             // FingerprintManagerCompat path. Enrollment is read from FingerprintManagerCompat on
             // both paths, so only enrolled fingerprints count.
@@ -313,6 +317,7 @@ namespace Unlock.Droid
                     SharedLibrary.BioFailed = false;
                     SharedLibrary.BioFailCount = 0;
                     System.Console.WriteLine("Successful");                    
+                    SuccessAction?.Invoke();
                 }),
                 Failed = new Action(() =>
                 {                    
@@ -325,6 +330,7 @@ namespace Unlock.Droid
                     {
                         System.Console.WriteLine("Unsuccessful");
                         SharedLibrary.cleanQPass();
+                        FailAction?.Invoke();
                     }
                 }),
                 Help = new Action<BiometricAcquiredStatus, Java.Lang.ICharSequence>((helpCode, helpString) =>
@@ -497,6 +503,7 @@ namespace Unlock.Droid
                         SharedLibrary.passCodeChecking = true;
                         SharedLibrary.BioFailed = false;
                         dialogView.Dismiss();
+                        SuccessAction?.Invoke();
                     }
                     catch (BadPaddingException e)
                     {
@@ -512,9 +519,9 @@ namespace Unlock.Droid
             public override void OnAuthenticationError(int errMsgId, ICharSequence errString)
             {
                 System.Console.WriteLine("Zerr:" + errString);
-                // This matches the exact English message text, so only that text reaches the
-                // lockout branch. Any other error is logged and ignored.
-                if (errString.ToString() == "Too many attempts. Try again later.")
+                // 7 is the lockout error, whatever the language of its message. Any other error
+                // is logged and ignored.
+                if (errMsgId == 7)
                 {   
                     if (SharedLibrary.DeviceLang == "tc")
                     {
@@ -539,6 +546,7 @@ namespace Unlock.Droid
                     SharedLibrary.BioFailed = true;
                     FingerChecking = false;
                     SharedLibrary.passCodeChecking = false;
+                    FailAction?.Invoke();
 
                     // This is added alongside the handler from StartListeningForFingerPrints, so
                     // both run on Cancel.

@@ -21,7 +21,7 @@ namespace Unlock.Droid
 
             Console.WriteLine("Notification Message Body: " + remoteMessage.ToString());
 
-            var title = remoteMessage.GetNotification().Title;
+            var title = remoteMessage.GetNotification()?.Title;
             var body = remoteMessage.Data;
             // Only these three keys are copied. A key absent from a message leaves the previous
             // SharedLibrary value unchanged.

@@ -160,6 +160,10 @@ namespace Unlock.Tests
         public bool HasChannel(string id) => phone.Notifications.Channels.ContainsKey(id);
         public string Crashes() => string.Join("\n", phone.Looper.Crashes);
 
+        /// <summary>Starts the fingerprint check with actions that keep its outcome in Outcome.</summary>
+        public void CheckFingerprint() => phone.Looper.Invoke(() => Xamarin.Forms.DependencyService.Get<IFingerprint>().FingerPrintChecking(() => Outcome = "success", () => Outcome = "fail"));
+        public string Outcome { get; private set; }
+
         /// <summary>A static field of SharedLibrary.</summary>
         public string Shared(string field) => typeof(SharedLibrary).GetField(field).GetValue(null)?.ToString();
 

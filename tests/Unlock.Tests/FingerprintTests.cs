@@ -164,6 +164,25 @@ namespace Unlock.Tests
             }
         }
 
+        [Theory]
+        [InlineData(29, "match", "success")]
+        [InlineData(29, "nomatch", "fail")]
+        [InlineData(27, "match", "success")]
+        [InlineData(27, "nomatch", "fail")]
+        public void TheCheckTellsItsCallerTheOutcome(int apiLevel, string touch, string outcome)
+        {
+            using (var app = new AppOnPhone(apiLevel: apiLevel))
+            {
+                app.WaitFor("== MainPage ==");
+                app.Phone.CheckFingerprint();
+                for (int i = 0; i < (touch == "match" ? 1 : 5); i++)
+                    Assert.True(app.Phone.Finger(touch));
+                for (int i = 0; i < 100 && app.Phone.Outcome == null; i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.Equal(outcome, app.Phone.Outcome);
+            }
+        }
+
         [Fact]
         public void BelowApi28TheDialogSaysWhenAFingerIsNotRecognizedAndTakesAMatch()
         {

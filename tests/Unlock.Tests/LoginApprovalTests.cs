@@ -18,7 +18,7 @@ namespace Unlock.Tests
 
         static void ShowApproval(AppOnPhone app, Dictionary<string, string> push)
         {
-            string title = push["title"];
+            push.TryGetValue("title", out string title);
             push.Remove("title");
             app.Phone.Push(title, push);
             app.WaitFor("== FCMLoginPage ==", "Login : 1001", "Time : " + push["LoginTime"], "[button ConfirmButton: Approve]", "[button RejectButton: Reject]");
@@ -32,6 +32,17 @@ namespace Unlock.Tests
                 ShowApproval(app, LoginPush(app));
                 app.Tap("ConfirmButton");
                 app.WaitFor("== FCMGrantedPage ==", "Account verified.");
+            }
+        }
+
+        [Fact]
+        public void APushWithDataAloneShowsTheApprovalToo()
+        {
+            using (var app = new AppOnPhone())
+            {
+                Dictionary<string, string> push = LoginPush(app);
+                push.Remove("title");
+                ShowApproval(app, push);
             }
         }
 

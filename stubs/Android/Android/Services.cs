@@ -78,7 +78,7 @@ namespace Firebase.Messaging
 
         internal RemoteMessage(string title, IDictionary<string, string> data)
         {
-            notification = new Notification { Title = title };
+            notification = title == null ? null : new Notification { Title = title };
             Data = data;
         }
 

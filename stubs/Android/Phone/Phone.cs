@@ -26,7 +26,7 @@ namespace PhoneStandIn
 
     public sealed partial class Phone
     {
-        const string Lockout = "Too many attempts. Try again later.";
+        string Lockout => Culture.Name == "zh-TW" ? "嘗試次數過多，請稍後再試。" : Culture.Name == "zh-CN" ? "尝试次数过多，请稍后重试。" : "Too many attempts. Try again later.";
         SensorListen listen;
         int failedReads;
         DateTime lockedUntil;
