@@ -101,12 +101,11 @@ namespace Unlock
         bool CheckingObserve = false;
         void CheckingObserveTask()
         {
-            if (CheckingObserve == true)
+            while (CheckingObserve == true)
             {
                 if (SharedLibrary.passCodeChecking == false)
                 {
                     System.Threading.Thread.Sleep(200);
-                    CheckingObserveTask();
                 }
                 else
                 {

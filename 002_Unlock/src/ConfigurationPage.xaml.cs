@@ -107,6 +107,10 @@ namespace Unlock
                     Serial = JsonConvert.DeserializeObject(Result);
 
                     var NotifyOnOff = Serial.Active;
+                    var NotifyMax = Serial.MaxNotifyLimit;
+                    // Each picker's handler sends both values, so the server's maximum is kept
+                    // before either picker changes.
+                    SharedLibrary.NotifyNumberMax = NotifyMax;
 
                     if (NotifyOnOff == "On")
                     {
@@ -120,7 +124,6 @@ namespace Unlock
                     }
                     SharedLibrary.NotifyOnOFF = NotifyOnOff;
 
-                    var NotifyMax = Serial.MaxNotifyLimit;
                     if (NotifyMax == "5")
                     {
                         LoginNotifyMaxNumber.SelectedIndex = 0;

@@ -56,17 +56,15 @@ namespace Unlock
 
         /// <summary>
         /// Polls every 200 ms and blocks the calling thread while it waits; it must run off the UI
-        /// thread. Each wait recurses, so stack depth grows with waiting time. Clearing
-        /// CheckingObserve stops it.
+        /// thread. Clearing CheckingObserve stops it.
         /// </summary>
         private void CheckingObserveTask()
         {
-            if (CheckingObserve)
+            while (CheckingObserve)
             {
                 if (SharedLibrary.passCodeChecking == false)
                 {
                     System.Threading.Thread.Sleep(200);
-                    CheckingObserveTask();
                 }
                 else
                 {

@@ -458,6 +458,7 @@ For any assistances, please contact us during the office hours.";
                 return;
             }
 
+            SharedLibrary.Account = AccountEntry.Text;
 
             var suspiciouscheckclient = new HttpClient();
 
@@ -533,7 +534,7 @@ For any assistances, please contact us during the office hours.";
         }
         private void CheckingObserveTask()
         {
-            if (CheckingObserve)
+            while (CheckingObserve)
             {
                 if (SharedLibrary.passCodeChecking)
                 {
@@ -550,7 +551,6 @@ For any assistances, please contact us during the office hours.";
                 else
                 {
                     System.Threading.Thread.Sleep(200);
-                    CheckingObserveTask();
                 }
             }
         }
@@ -585,11 +585,10 @@ For any assistances, please contact us during the office hours.";
                     });
 
                 var response = await httpclient.PostAsync(new Uri(SharedLibrary.SelectedHostUrl + "Biounlock.php"), dataContent);
+                String result = response.IsSuccessStatusCode ? await response.Content.ReadAsStringAsync() : "";
 
-                if (response.IsSuccessStatusCode)
+                if (result.IndexOf("sucess") > -1 || result.IndexOf("success") > -1)
                 {
-                    String result = await response.Content.ReadAsStringAsync();
-
                     SharedLibrary.Account = Account;
                     Application.Current.Properties["Account"] = Account;
 

@@ -96,9 +96,8 @@ namespace Unlock
 
 		public async void Request(string Account)
 		{
-			// Only null stops here. An empty entry passes this check and is sent as an empty
-			// login.
-			if(AccountEntry.Text == null)
+			// An entry never typed in (null) or cleared again (empty) stops here.
+			if(string.IsNullOrEmpty(AccountEntry.Text))
             {
 				ResetButton();
 				ErrorAccount();

@@ -24,9 +24,9 @@ namespace Unlock
             try
             {
 
-                DisableDevice();
                 HideVolumes();
                 ForbidRegedit();
+                DisableDevice();
             }
             catch (Exception e)
             {
@@ -132,7 +132,7 @@ namespace Unlock
                 // keeps Z visible.
                 object value = 0x3FFFFFF - FindCurRootDiskPow();
                 RegistryKey Current_user = Registry.CurrentUser;
-                RegistryKey software = Current_user.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", true);
+                RegistryKey software = Current_user.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer");
                 software.SetValue("NoViewOnDrive", value, RegistryValueKind.DWord);
                 software.SetValue("NoDrives", value, RegistryValueKind.DWord);
                 software.Close();
@@ -150,13 +150,12 @@ namespace Unlock
             try
             {
                 RegistryKey Current_user = Registry.CurrentUser;
-                RegistryKey software = Current_user.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", true);
-                // If NoDrives is missing, the exception also skips deleting NoViewOnDrive, and the
-                // catch still closes the key.
+                RegistryKey software = Current_user.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer");
+                // A value already missing is passed over; the catch still closes the key.
                 try
                 {
-                    software.DeleteValue("NoDrives");
-                    software.DeleteValue("NoViewOnDrive");
+                    software.DeleteValue("NoDrives", false);
+                    software.DeleteValue("NoViewOnDrive", false);
                     software.Close();
                 }
                 catch
@@ -168,7 +167,7 @@ namespace Unlock
                 p.StartInfo.FileName = @"subst.exe";
                 // This asks subst to delete the Z drive substitution, since Z is the letter the
                 // hide mask leaves visible.
-                p.StartInfo.Arguments = @"Z:: /D";
+                p.StartInfo.Arguments = @"Z: /D";
                 p.StartInfo.UseShellExecute = false;//不使用操作系统外壳程序启动
                 p.StartInfo.CreateNoWindow = true;//不显示窗口界面且将CreateNoWindow属性设为true
                 p.Start();
@@ -209,6 +208,8 @@ namespace Unlock
         {
             ShowVolumes();//显示磁盘
 
+            EnableDevice();//启用磁盘
+
             EnabledCMD();//启用CMD
 
             try
@@ -216,10 +217,9 @@ namespace Unlock
                 #region 恢复注册表权限
                 RegistryKey rItsm = Registry.CurrentUser;
                 RegistryKey policyManager = rItsm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\system", true);//设置注册表项
-                // If DisableRegistryTools is absent, the exception skips DisableTaskMgr and the
-                // Close call.
-                policyManager.DeleteValue("DisableRegistryTools");
-                policyManager.DeleteValue("DisableTaskMgr");
+                // A value already absent is passed over, so the other is still removed.
+                policyManager.DeleteValue("DisableRegistryTools", false);
+                policyManager.DeleteValue("DisableTaskMgr", false);
                 policyManager.Close();
                 #endregion
             }
@@ -232,7 +232,7 @@ namespace Unlock
             {
                 RegistryKey current_user = Registry.CurrentUser;
                 RegistryKey software = current_user.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer", true);
-                software.DeleteValue("NoRun");
+                software.DeleteValue("NoRun", false);
                 software.Close();
             }
             catch (Exception ex)

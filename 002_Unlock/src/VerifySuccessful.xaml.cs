@@ -96,18 +96,16 @@ namespace Unlock
         }
 
         /// <summary>
-        /// Polls every 200 ms by recursing, so each wait adds a stack frame until the fingerprint
-        /// check sets passCodeChecking; it stops at once if CheckingObserve is cleared.
+        /// Polls every 200 ms until the fingerprint check sets passCodeChecking; it stops at once if
+        /// CheckingObserve is cleared.
         /// </summary>
         void CheckingObserveTask()
         {
-            if (CheckingObserve)
+            while (CheckingObserve)
             {
                 if (!SharedLibrary.passCodeChecking)
                 {
                     System.Threading.Thread.Sleep(200);
-                    CheckingObserveTask();
-                    return;
                 }
                 else
                 {

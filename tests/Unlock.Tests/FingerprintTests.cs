@@ -69,6 +69,25 @@ namespace Unlock.Tests
         }
 
         [Fact]
+        public void BiometricUnlockOfTheConfiguredLoginIdTypedOverAnotherReachesTheVerifiedScreen()
+        {
+            using (var app = new AppOnPhone())
+            {
+                ConfigureFromTheVerifiedScreen(app, "1001");
+                app.Type("AccountEntry", "1002");
+                app.Tap("ReqesutButton");
+                app.WaitFor("== VerifyPage ==");
+                app.Tap("GoBackButton");
+                app.WaitFor("[entry AccountEntry: 1002]");
+                app.Type("AccountEntry", "1001");
+                app.Tap("BioVerifyButton");
+                app.WaitFor(Prompt);
+                app.Phone.Finger("match");
+                app.WaitFor("== VerifySuccessful ==");
+            }
+        }
+
+        [Fact]
         public void BiometricUnlockOfAnotherLoginIdIsNotConfigured()
         {
             using (var app = new AppOnPhone())

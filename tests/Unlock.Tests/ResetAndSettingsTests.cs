@@ -64,6 +64,7 @@ namespace Unlock.Tests
                 app.Tap("Setting");
                 app.WaitFor("[picker LoginNotifyOnOff: Active | *Inactive*]\n", "[picker LoginNotifyMaxNumber: 5 | *10* | 15 | Unlimited]\n");
                 System.Threading.Thread.Sleep(500);
+                Assert.Equal("{\"Active\":\"Off\",\"MaxNotifyLimit\":\"10\"}", app.Post("NotificationSystem_Live/verification/FCMUnlockGetClientConfig.php", "account", "1001"));
                 Assert.True(app.Phone.Pick("LoginNotifyOnOff", 0));
                 app.WaitForConfig("{\"Active\":\"On\",\"MaxNotifyLimit\":\"10\"}");
                 Assert.True(app.Phone.Pick("LoginNotifyMaxNumber", 3));
