@@ -34,7 +34,7 @@ namespace Unlock
         {
             InitializeComponent();
 
-            dynamic lang;
+            dynamic langPack;
             
             // The language is picked by matching words in the UI culture's display name. A name
             // with "traditional" but not "chinese" falls through to English. Any other name with
@@ -43,46 +43,46 @@ namespace Unlock
             {
                 if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
                 {
-                    lang = JsonConvert.DeserializeObject(Unlock.lang.TCLangJson);
+                    langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
                 }
                 else
                 {
-                    lang = JsonConvert.DeserializeObject(Unlock.lang.ENLangJson);
+                    langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
                 }
             }
             else if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                lang = JsonConvert.DeserializeObject(Unlock.lang.SCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
-                lang = JsonConvert.DeserializeObject(Unlock.lang.ENLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
 
-            Account.Text = lang.Account;
-            AccountEntry.Placeholder = lang.LoginAccount;
-            Hints.Text = lang.Hints;
-            ReqesutButton.Text = lang.Request;
-            P2R1.Text = lang.ConfigurationRequestHints;
-            P2R2.Text = lang.P2R2;
-            GoBackButton.Text = lang.GoBack;
+            Account.Text = langPack.Account;
+            AccountEntry.Placeholder = langPack.LoginAccount;
+            Hints.Text = langPack.Hints;
+            ReqesutButton.Text = langPack.Request;
+            P2R1.Text = langPack.ConfigurationRequestHints;
+            P2R2.Text = langPack.P2R2;
+            GoBackButton.Text = langPack.GoBack;
 
 
 
 
-            OKText = lang.OK;
-            RequestFail = lang.RequestFail;
-            RequestFail1 = lang.RequestFailLoginContent;
-            RequestFail2 = lang.RequestFailLoginContent2;
-            TooFrequent = lang.SMSRequestFrequent;
-            ConnectFail = lang.ConnectFail;
-            ConnectFailContent = lang.ConnectFailContent;
-            RequestFailLocked = lang.RequestFailLocked;
-            ResetPasswordText = lang.ResetPassword;
-            ResetPasswordSuccessful = lang.ResetPasswordRequestSuccessful;
+            OKText = langPack.OK;
+            RequestFail = langPack.RequestFail;
+            RequestFail1 = langPack.RequestFailLoginContent;
+            RequestFail2 = langPack.RequestFailLoginContent2;
+            TooFrequent = langPack.SMSRequestFrequent;
+            ConnectFail = langPack.ConnectFail;
+            ConnectFailContent = langPack.ConnectFailContent;
+            RequestFailLocked = langPack.RequestFailLocked;
+            ResetPasswordText = langPack.ResetPassword;
+            ResetPasswordSuccessful = langPack.ResetPasswordRequestSuccessful;
             // The cancel button of the locked-account dialog reuses the GoBack label rather than a
             // separate cancel string.
-            Cancel = lang.GoBack;
+            Cancel = langPack.GoBack;
 
             // Opening this page always starts the shared error counter from zero.
             SharedLibrary.ErrorTime = 0;

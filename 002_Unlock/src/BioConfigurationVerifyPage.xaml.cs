@@ -50,38 +50,38 @@ namespace Unlock
             }
 
             SharedLibrary.ErrorTime = 0;
-            dynamic resJson;
+            dynamic langPack;
 
             switch (SysLang)
             {
                 case "en":
-                    resJson = JsonConvert.DeserializeObject(lang.ENLangJson);
+                    langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
                     break;
                 case "tc":
-                    resJson = JsonConvert.DeserializeObject(lang.TCLangJson);
+                    langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
                     break;
                 default:
-                    resJson = JsonConvert.DeserializeObject(lang.SCLangJson);
+                    langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
                     break;
             }
 
-            VerifyCodeLabel.Text = resJson.VerifyCode;
-            SMSVerifyEntry.Placeholder = resJson.EnterVerification;
-            Hints.Text = resJson.Hints;
-            GoBackButton.Text = resJson.Change;
-            UnlockButton.Text = resJson.Verify;
-            P3R1.Text = resJson.P3R1;
-            GoBackLabel.Text = resJson.P3R2;
-            InvalidText = resJson.P3R3;
-            OKText = resJson.OK;
-            ConnectFail = resJson.ConnectFail;
-            ConnectFailContent = resJson.ConnectFailContent;
-            Successful = resJson.Successful;
-            SuccessfulDetail = resJson.SuccessfulDetail;
-            ConfigFail = resJson.ConfigurationFailed;
-            ConfigFailDetail = resJson.ConfigurationFailedDetail;
-            InvalidTextCodePlus10 = resJson.InvalidCodePlus10;
-            InvalidTextSuspended = resJson.InvalidTextSuspended;
+            VerifyCodeLabel.Text = langPack.VerifyCode;
+            SMSVerifyEntry.Placeholder = langPack.EnterVerification;
+            Hints.Text = langPack.Hints;
+            GoBackButton.Text = langPack.Change;
+            UnlockButton.Text = langPack.Verify;
+            P3R1.Text = langPack.P3R1;
+            GoBackLabel.Text = langPack.P3R2;
+            InvalidText = langPack.P3R3;
+            OKText = langPack.OK;
+            ConnectFail = langPack.ConnectFail;
+            ConnectFailContent = langPack.ConnectFailContent;
+            Successful = langPack.Successful;
+            SuccessfulDetail = langPack.SuccessfulDetail;
+            ConfigFail = langPack.ConfigurationFailed;
+            ConfigFailDetail = langPack.ConfigurationFailedDetail;
+            InvalidTextCodePlus10 = langPack.InvalidCodePlus10;
+            InvalidTextSuspended = langPack.InvalidTextSuspended;
             SharedLibrary.RequestBioCleanCallback = DisplayBioConfigError;
         }
 

@@ -14,28 +14,28 @@ namespace Unlock
         {
             InitializeComponent();
 
-            dynamic lang;
+            dynamic langPack;
             if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 && System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                lang = JsonConvert.DeserializeObject(global::Unlock.lang.TCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
             }
             else if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                lang = JsonConvert.DeserializeObject(global::Unlock.lang.SCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
-                lang = JsonConvert.DeserializeObject(global::Unlock.lang.ENLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
 
-            LoginNotifyText.Text = lang.FCMConfigOnOff;
-            LoginNumberText.Text = lang.FCMConfigMaxNumber;
-            Hints.Text = lang.Hints;
-            CH1.Text = lang.FCMConfigR1;
+            LoginNotifyText.Text = langPack.FCMConfigOnOff;
+            LoginNumberText.Text = langPack.FCMConfigMaxNumber;
+            Hints.Text = langPack.Hints;
+            CH1.Text = langPack.FCMConfigR1;
 
-            LoginNotifyMaxNumber.Items[3] = lang.FCMConfigUnlimited;
-            LoginNotifyOnOff.Items[0] = lang.FCMConfigOn;
-            LoginNotifyOnOff.Items[1] = lang.FCMConfigOff;
+            LoginNotifyMaxNumber.Items[3] = langPack.FCMConfigUnlimited;
+            LoginNotifyOnOff.Items[0] = langPack.FCMConfigOn;
+            LoginNotifyOnOff.Items[1] = langPack.FCMConfigOff;
 
             LoginNotifyOnOff.SelectedIndex = 0;
             LoginNotifyMaxNumber.SelectedIndex = 0;

@@ -14,29 +14,29 @@ namespace Unlock
         public FCMGrantedPage()
         {
             InitializeComponent();
-            dynamic lc = null;
+            dynamic langPack = null;
             // Culture matching goes by the lowercased DisplayName text, so it only works where
             // that name is in English; a localized display name falls through to English. The
             // Traditional check must come before the plain "chinese" check, or Traditional locales
             // would get Simplified texts.
             if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 && CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                lc = JsonConvert.DeserializeObject(lang.TCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
             }
             else if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                lc = JsonConvert.DeserializeObject(lang.SCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
-                lc = JsonConvert.DeserializeObject(lang.ENLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
             // The casts fail at runtime if a key is absent from the chosen JSON, since the dynamic
             // member then yields null-typed JToken access.
-            FCMUnlockGrantedLabel.Text = (string)lc.FCMUnlockGrantedLabel;
-            Close.Text = (string)lc.Finish;
-            Hints.Text = (string)lc.Hints;
-            FCMGrantedR1.Text = (string)lc.FCMGrantedHint1;
+            FCMUnlockGrantedLabel.Text = (string)langPack.FCMUnlockGrantedLabel;
+            Close.Text = (string)langPack.Finish;
+            Hints.Text = (string)langPack.Hints;
+            FCMGrantedR1.Text = (string)langPack.FCMGrantedHint1;
         }
         public void CloseApp(object sender, EventArgs e)
         {

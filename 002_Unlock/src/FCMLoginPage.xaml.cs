@@ -21,38 +21,38 @@ namespace Unlock
         public FCMLoginPage()
         {
             InitializeComponent();
-            dynamic obj;
+            dynamic langPack;
             // The traditional check must come first, because a traditional Chinese display name
             // also contains "chinese" and would otherwise get the simplified table. Matching is on
             // the culture's display name, so any culture whose name lacks "chinese" falls back to
             // English.
             if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 && CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                obj = JsonConvert.DeserializeObject(lang.TCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
             }
             else if (CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                obj = JsonConvert.DeserializeObject(lang.SCLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
-                obj = JsonConvert.DeserializeObject(lang.ENLangJson);
+                langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
             // These assignments sit outside the try, so a language table without one of these keys
             // makes the constructor throw instead of showing the alert below.
-            FCMUnlockLabel.Text = obj.FCMUnlockLabel;
-            ConfirmButton.Text = obj.ConfirmButton;
-            RejectButton.Text = obj.RejectButton;
-            Hints.Text = obj.Hints;
-            FCMLOGINR1.Text = obj.FCMLOGINR1;
-            FCMLOGINR2.Text = obj.FCMLOGINR2;
+            FCMUnlockLabel.Text = langPack.FCMUnlockLabel;
+            ConfirmButton.Text = langPack.ConfirmButton;
+            RejectButton.Text = langPack.RejectButton;
+            Hints.Text = langPack.Hints;
+            FCMLOGINR1.Text = langPack.FCMLOGINR1;
+            FCMLOGINR2.Text = langPack.FCMLOGINR2;
             try
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                 });
-                string Account = obj.Account;
-                string Time = obj.Time;
+                string Account = langPack.Account;
+                string Time = langPack.Time;
                 // Account and Time labels come from the language table; the values after the colon
                 // come from the notification data held in SharedLibrary.
                 LoginLabel.Text = Account + " : " + SharedLibrary.NotifyAccount.ToString();

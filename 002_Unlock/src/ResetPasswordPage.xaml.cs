@@ -27,40 +27,40 @@ namespace Unlock
 		{
 			InitializeComponent();
 
-			dynamic landingJson;
+			dynamic langPack;
 
 			// Traditional Chinese must be tested before the plain "chinese" match, because its
 			// display name also contains "chinese" and would otherwise get the Simplified strings.
 			if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 &&
 					System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
 			{
-				landingJson = JsonConvert.DeserializeObject(lang.TCLangJson);
+				langPack = JsonConvert.DeserializeObject(lang.TCLangJson);
 			}
 			else if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
 			{
-				landingJson = JsonConvert.DeserializeObject(lang.SCLangJson);
+				langPack = JsonConvert.DeserializeObject(lang.SCLangJson);
 			}
 			else
 			{
-				landingJson = JsonConvert.DeserializeObject(lang.ENLangJson);
+				langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
 			}
 
-			Account.Text = landingJson.Account;
-			AccountEntry.Placeholder = landingJson.LoginAccount;
-			Hints.Text = landingJson.Hints;
-			ReqesutButton.Text = landingJson.ResetPassword;
-			P2R1.Text = landingJson.ResetRemark;
+			Account.Text = langPack.Account;
+			AccountEntry.Placeholder = langPack.LoginAccount;
+			Hints.Text = langPack.Hints;
+			ReqesutButton.Text = langPack.ResetPassword;
+			P2R1.Text = langPack.ResetRemark;
 			// The localized remark fits in P2R1, so the second line is cleared.
 			P2R2.Text = "";
-			GoBackButton.Text = landingJson.GoBack;
-			OKText = landingJson.OK;
-			RequestFail = landingJson.RequestFail;
-			RequestFail1 = landingJson.RequestFailLoginContent;
-			RequestFail2 = landingJson.RequestFailLoginContent2;
-			TooFrequent = landingJson.SMSRequestFrequent;
-			ConnectFail = landingJson.ConnectFail;
-			ConnectFailContent = landingJson.ConnectFailContent;
-			ResetPasswordSuccessful = landingJson.ResetPasswordRequestSuccessful;
+			GoBackButton.Text = langPack.GoBack;
+			OKText = langPack.OK;
+			RequestFail = langPack.RequestFail;
+			RequestFail1 = langPack.RequestFailLoginContent;
+			RequestFail2 = langPack.RequestFailLoginContent2;
+			TooFrequent = langPack.SMSRequestFrequent;
+			ConnectFail = langPack.ConnectFail;
+			ConnectFailContent = langPack.ConnectFailContent;
+			ResetPasswordSuccessful = langPack.ResetPasswordRequestSuccessful;
 			// The error count restarts each time this page is built.
 			SharedLibrary.ErrorTime = 0;
 

@@ -29,7 +29,7 @@ namespace Unlock
         {
             InitializeComponent();
 
-            dynamic dynObj;
+            dynamic langPack;
             // The Traditional Chinese test must run before the plain "chinese" test. A display
             // name with both words would otherwise fall into the Simplified branch.
             if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 &&
@@ -38,17 +38,17 @@ System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf(
                 SysLang = "tc";
                 // SysLang and the chosen table always change together, so the "lang" value sent
                 // with the notification token matches the language shown.
-                dynObj = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.TCLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.TCLangJson);
             }
             else if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
                 SysLang = "sc";
-                dynObj = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.SCLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
                 SysLang = "en";
-                dynObj = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.ENLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.ENLangJson);
             }
 
             // The shared error counter starts at zero every time this page is built.
@@ -56,24 +56,24 @@ System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf(
 
             // These are dynamic lookups on the parsed JSON. A key missing from a language table
             // gives null, which replaces the English default above.
-            RequestFail = dynObj.RequestFail;
-            VerifyCodeLabel.Text = dynObj.VerifyCode;
-            SMSVerifyEntry.Placeholder = dynObj.EnterVerification;
-            Hints.Text = dynObj.Hints;
-            GoBackButton.Text = dynObj.Change;
-            UnlockButton.Text = dynObj.Verify;
-            P3R1.Text = dynObj.P3R1;
-            GoBackLabel.Text = dynObj.P3R2;
-            InvalidText = dynObj.P3R3;
-            OKText = dynObj.OK;
-            ConnectFail = dynObj.ConnectFail;
-            ConnectFailContent = dynObj.ConnectFailContent;
-            RequestFailLocked = dynObj.RequestFailLocked;
-            ResetPasswordText = dynObj.ResetPassword;
-            ResetPasswordSuccessful = dynObj.ResetPasswordRequestSuccessful;
-            InvalidTextCodePlus10 = dynObj.InvalidCodePlus10;
-            InvalidTextSuspended = dynObj.InvalidTextSuspended;
-            RequestTooMany = dynObj.RequestTooMany;
+            RequestFail = langPack.RequestFail;
+            VerifyCodeLabel.Text = langPack.VerifyCode;
+            SMSVerifyEntry.Placeholder = langPack.EnterVerification;
+            Hints.Text = langPack.Hints;
+            GoBackButton.Text = langPack.Change;
+            UnlockButton.Text = langPack.Verify;
+            P3R1.Text = langPack.P3R1;
+            GoBackLabel.Text = langPack.P3R2;
+            InvalidText = langPack.P3R3;
+            OKText = langPack.OK;
+            ConnectFail = langPack.ConnectFail;
+            ConnectFailContent = langPack.ConnectFailContent;
+            RequestFailLocked = langPack.RequestFailLocked;
+            ResetPasswordText = langPack.ResetPassword;
+            ResetPasswordSuccessful = langPack.ResetPasswordRequestSuccessful;
+            InvalidTextCodePlus10 = langPack.InvalidCodePlus10;
+            InvalidTextSuspended = langPack.InvalidTextSuspended;
+            RequestTooMany = langPack.RequestTooMany;
         }
 
         public void UnlockRequest(object sender, EventArgs args)

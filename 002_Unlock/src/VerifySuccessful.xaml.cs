@@ -23,38 +23,38 @@ namespace Unlock
         {
             InitializeComponent();
 
-            dynamic langHost;
+            dynamic langPack;
             // Traditional Chinese must be tested before the plain "chinese" match, because its
             // display name also contains "chinese" and would otherwise get the Simplified strings.
             if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("traditional") > -1 && System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                langHost = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.TCLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.TCLangJson);
             }
             else if (System.Globalization.CultureInfo.CurrentUICulture.DisplayName.ToLower().IndexOf("chinese") > -1)
             {
-                langHost = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.SCLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.SCLangJson);
             }
             else
             {
-                langHost = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.ENLangJson);
+                langPack = Newtonsoft.Json.JsonConvert.DeserializeObject(lang.ENLangJson);
             }
             // Each label takes the text of a different key, for example UnlockedLabel gets P4R1
             // and P4R1 gets P4R2.
-            UnlockedLabel.Text = langHost.P4R1;
-            Hints.Text = langHost.Hints;
-            Close.Text = langHost.Finish;
-            Reset.Text = langHost.Back;
-            P4R1.Text = langHost.P4R2;
-            P4R2.Text = langHost.P4R3;
+            UnlockedLabel.Text = langPack.P4R1;
+            Hints.Text = langPack.Hints;
+            Close.Text = langPack.Finish;
+            Reset.Text = langPack.Back;
+            P4R1.Text = langPack.P4R2;
+            P4R2.Text = langPack.P4R3;
 
-            OKText = langHost.OK;
-            BioConfigButton.Text = langHost.ConfigureBiometricVerification;
+            OKText = langPack.OK;
+            BioConfigButton.Text = langPack.ConfigureBiometricVerification;
             // The success alert title uses the same string as the configure button, not a separate
             // "successful" entry.
-            Successful = langHost.ConfigureBiometricVerification;
-            SuccessfulDetail = langHost.SuccessfulDetail;
-            ConfigFail = langHost.ConfigurationFailed;
-            ConfigFailDetail = langHost.ConfigurationFailedDetail;
+            Successful = langPack.ConfigureBiometricVerification;
+            SuccessfulDetail = langPack.SuccessfulDetail;
+            ConfigFail = langPack.ConfigurationFailed;
+            ConfigFailDetail = langPack.ConfigurationFailedDetail;
 
             // Points the shared failure callback at this page, so a failed biometric check shows
             // the configuration error here and returns to MainPage.
