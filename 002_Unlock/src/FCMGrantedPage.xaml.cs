@@ -31,12 +31,10 @@ namespace Unlock
             {
                 langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
-            // The casts fail at runtime if a key is absent from the chosen JSON, since the dynamic
-            // member then yields null-typed JToken access.
-            FCMUnlockGrantedLabel.Text = (string)langPack.FCMUnlockGrantedLabel;
-            Close.Text = (string)langPack.Finish;
-            Hints.Text = (string)langPack.Hints;
-            FCMGrantedR1.Text = (string)langPack.FCMGrantedHint1;
+            FCMUnlockGrantedLabel.Text = langPack.FCMUnlockGrantedLabel;
+            Close.Text = langPack.Finish;
+            Hints.Text = langPack.Hints;
+            FCMGrantedR1.Text = langPack.FCMGrantedHint1;
         }
         public void CloseApp(object sender, EventArgs e)
         {

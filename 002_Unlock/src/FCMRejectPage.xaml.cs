@@ -29,12 +29,12 @@ namespace Unlock
                 langPack = JsonConvert.DeserializeObject(lang.ENLangJson);
             }
 
-            FCMUnlockRejectLabel.Text = (string)langPack.FCMUnlockRejectLabel;
-            Close.Text = (string)langPack.Finish;
-            Hints.Text = (string)langPack.Hints;
+            FCMUnlockRejectLabel.Text = langPack.FCMUnlockRejectLabel;
+            Close.Text = langPack.Finish;
+            Hints.Text = langPack.Hints;
             // The hint label takes the FCMGrantedHint1 key, so editing that text changes this page
             // too.
-            FCMRejectR1.Text = (string)langPack.FCMGrantedHint1;
+            FCMRejectR1.Text = langPack.FCMGrantedHint1;
         }
 
         public void CloseApp(object sender, EventArgs e)

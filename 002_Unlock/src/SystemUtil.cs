@@ -53,7 +53,7 @@ namespace Unlock
             if (software != null)
             {
 
-                object value = ((int)4);
+                object value = 4;
                 // A Start value of 4 disables the USB storage service, so newly attached USB
                 // drives get no storage driver.
                 software.SetValue("Start", value, RegistryValueKind.DWord);
@@ -90,7 +90,7 @@ namespace Unlock
 
                     // A Start value of 3 restores on-demand start, so USB storage loads again when
                     // a drive is attached.
-                    object value = ((int)3);
+                    object value = 3;
                     software.SetValue("Start", value, RegistryValueKind.DWord);
                     software.Close();
 
@@ -215,8 +215,8 @@ namespace Unlock
             try
             {
                 #region 恢复注册表权限
-                RegistryKey rItsm = Registry.CurrentUser;
-                RegistryKey policyManager = rItsm.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\system", true);//设置注册表项
+                RegistryKey current_user = Registry.CurrentUser;
+                RegistryKey policyManager = current_user.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\system", true);//设置注册表项
                 // A value already absent is passed over, so the other is still removed.
                 policyManager.DeleteValue("DisableRegistryTools", false);
                 policyManager.DeleteValue("DisableTaskMgr", false);
