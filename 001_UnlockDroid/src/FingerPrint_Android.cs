@@ -194,12 +194,12 @@ namespace Unlock.Droid
                         // The transformation must match the block mode and padding in the key
                         // spec, CBC with PKCS7, or Init rejects the key.
                         string cipherString = signatureMessage = "AES/CBC/PKCS7Padding";
-                        var signature = Cipher.GetInstance(cipherString);
+                        var cipher = Cipher.GetInstance(cipherString);
                         try
                         {
                             // The key is bound to user authentication, so this cipher becomes
                             // usable only through the prompt that receives it as its CryptoObject.
-                            signature.Init(Javax.Crypto.CipherMode.EncryptMode, keyStore.GetKey(KEY_NAME, null));
+                            cipher.Init(Javax.Crypto.CipherMode.EncryptMode, keyStore.GetKey(KEY_NAME, null));
                         }
                         catch
                         {
@@ -209,7 +209,7 @@ namespace Unlock.Droid
                             return;
                         }
 
-                        mBiometricPrompt.Authenticate(new Android.Hardware.Biometrics.BiometricPrompt.CryptoObject(signature), mCancellationSignal
+                        mBiometricPrompt.Authenticate(new Android.Hardware.Biometrics.BiometricPrompt.CryptoObject(cipher), mCancellationSignal
                        , MainActivity.context.MainExecutor, GetAuthenticationCallback());
                         return;
                     }
@@ -525,21 +525,21 @@ namespace Unlock.Droid
                 {   
                     if (SharedLibrary.DeviceLang == "tc")
                     {
-                        dialogView.FindViewById<TextView>(2131231174).Text = "太多的嘗試。 稍後再試。";
-                        dialogView.FindViewById<TextView>(2131231175).Text = "生物識別驗證";
-                        dialogView.FindViewById<TextView>(2131230724).Text = "取消";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "太多的嘗試。 稍後再試。";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "生物識別驗證";
+                        dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "取消";
                     }
                     else if (SharedLibrary.DeviceLang == "sc")
                     {
-                        dialogView.FindViewById<TextView>(2131231174).Text = "太多的尝试。 稍后再试。";
-                        dialogView.FindViewById<TextView>(2131231175).Text = "生物识别验证";
-                        dialogView.FindViewById<TextView>(2131230724).Text = "取消";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "太多的尝试。 稍后再试。";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "生物识别验证";
+                        dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "取消";
                     }
                     else
                     {
-                        dialogView.FindViewById<TextView>(2131231174).Text = "Too many attempts. Try again later.";
-                        dialogView.FindViewById<TextView>(2131231175).Text = "Biometric verification";
-                        dialogView.FindViewById<TextView>(2131230724).Text = "Cancel";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "Too many attempts. Try again later.";
+                        dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "Biometric verification";
+                        dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "Cancel";
                     }
                                           
                     SharedLibrary.BioFailCall = true;
@@ -565,20 +565,20 @@ namespace Unlock.Droid
             {
                 if (SharedLibrary.DeviceLang == "tc")
                 {
-                    dialogView.FindViewById<TextView>(2131231174).Text = "未能識別，再試一次嘗試。";
-                    dialogView.FindViewById<TextView>(2131231175).Text = "生物識別驗證";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "未能識別，再試一次嘗試。";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "生物識別驗證";
                     dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "取消";
                 }
                 else if (SharedLibrary.DeviceLang == "sc")
                 {
-                    dialogView.FindViewById<TextView>(2131231174).Text = "未能识别，再试一次尝试。";
-                    dialogView.FindViewById<TextView>(2131231175).Text = "生物识别验证";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "未能识别，再试一次尝试。";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "生物识别验证";
                     dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "取消";
                 }
                 else
                 {
-                    dialogView.FindViewById<TextView>(2131231174).Text = "not recognized, try again.";
-                    dialogView.FindViewById<TextView>(2131231175).Text = "Biometric verification";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintMessage).Text = "not recognized, try again.";
+                    dialogView.FindViewById<TextView>(Resource.Id.fingerprintTitle).Text = "Biometric verification";
                     dialogView.FindViewById<TextView>(Resource.Id.buttonCancel).Text = "Cancel";
 
                 }
