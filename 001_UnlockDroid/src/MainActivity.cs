@@ -85,10 +85,7 @@ namespace Unlock.Droid
                     //Register Notify
                     System.Console.WriteLine("CYLEVAN - Get TOKEN");
 
-                    var tokenNumbertask =  await FirebaseMessaging.Instance.GetToken();
-
-                  
-                    Java.Lang.Object TokenNumber = tokenNumbertask;
+                    Java.Lang.Object TokenNumber = await FirebaseMessaging.Instance.GetToken();
                     System.Console.WriteLine("CYLEVAN - TOKEN -");
                     System.Console.WriteLine("CYLEVAN - " + TokenNumber.ToString());
 

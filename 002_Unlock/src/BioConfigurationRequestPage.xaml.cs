@@ -181,15 +181,15 @@ namespace Unlock
                 // touches LastRequestTime.
                 if (remoteFail)
                 {
-                    long nowTimeTest = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
+                    long nowTime = new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds();
 
-                    if (nowTimeTest - SharedLibrary.LastRequestTime < 120)
+                    if (nowTime - SharedLibrary.LastRequestTime < 120)
                     {
 
 
                         // The message shows the seconds remaining. With LastRequestTime 1000 and
                         // now 1050, it shows 120 - 50 = 70s.
-                        await DisplayAlert(RequestFail, TooFrequent + " (" + (120 - (nowTimeTest - SharedLibrary.LastRequestTime)).ToString() + "s).", OKText);
+                        await DisplayAlert(RequestFail, TooFrequent + " (" + (120 - (nowTime - SharedLibrary.LastRequestTime)).ToString() + "s).", OKText);
 
                         ResetButton();
                         return;
@@ -200,7 +200,7 @@ namespace Unlock
 
                         // The timestamp is recorded only when a request is let through, so blocked
                         // attempts do not extend the wait.
-                        SharedLibrary.LastRequestTime = nowTimeTest;
+                        SharedLibrary.LastRequestTime = nowTime;
 
                     }
                 }
@@ -220,13 +220,13 @@ namespace Unlock
 
 
 
-                    HttpResponseMessage SuspiciousCheckCheckResponse = await SuspiciousCheck.PostAsync(new Uri(SharedLibrary.SelectedHostUrl + "suspiciouscheck.php"), SuspiciousCheckContent);
+                    HttpResponseMessage SuspiciousCheckResponse = await SuspiciousCheck.PostAsync(new Uri(SharedLibrary.SelectedHostUrl + "suspiciouscheck.php"), SuspiciousCheckContent);
 
 
-                    if (SuspiciousCheckCheckResponse.IsSuccessStatusCode)
+                    if (SuspiciousCheckResponse.IsSuccessStatusCode)
                     {
 
-                        String result = await SuspiciousCheckCheckResponse.Content.ReadAsStringAsync();
+                        String result = await SuspiciousCheckResponse.Content.ReadAsStringAsync();
 
                         System.Console.WriteLine("XXX->" + result);
 

@@ -203,22 +203,22 @@ namespace Unlock
                                 });
                             }
                         }
-                        catch(Exception ins)
+                        catch(Exception exception)
                         {
-                            Console.WriteLine(ins);
+                            Console.WriteLine(exception);
                         }
                     }
                     else{
-                        int crpxTime = 0;
+                        int code_error_num = 0;
 
                         try
                         {
                             //invalid_otp
-                            crpxTime = int.Parse(res.Substring(res.IndexOf("invalid_otp:") + 12, res.IndexOf("]") - (res.IndexOf("invalid_otp:") + 12)));
+                            code_error_num = int.Parse(res.Substring(res.IndexOf("invalid_otp:") + 12, res.IndexOf("]") - (res.IndexOf("invalid_otp:") + 12)));
                         }
                         catch
                         {
-                            crpxTime = 0;
+                            code_error_num = 0;
                         }
                         ResetButton();
                         ErrorAccount();
@@ -227,7 +227,7 @@ namespace Unlock
 						{
                             await DisplayAlert(InvalidText, InvalidTextSuspended, OKText);
                         }
-                        else if (crpxTime > 10)
+                        else if (code_error_num > 10)
 						{
 							await DisplayAlert(InvalidText, InvalidTextCodePlus10, OKText);
 						}
@@ -266,15 +266,13 @@ namespace Unlock
                 HttpResponseMessage response = await client.PostAsync(new Uri(SharedLibrary.SelectedHostUrl + "BioConfiguration.php"), values);
                 var res = await response.Content.ReadAsStringAsync();
 
-                var resJSON = res;
-
                 if (response.IsSuccessStatusCode)
                 {
 
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         Console.WriteLine("ASCS-->" + response.StatusCode);
-                        dynamic resJson = JsonConvert.DeserializeObject(resJSON);
+                        dynamic resJson = JsonConvert.DeserializeObject(res);
 
                         await DisplayAlert(Successful, SuccessfulDetail, OKText);
 

@@ -103,11 +103,11 @@ namespace Unlock
                 if (response.IsSuccessStatusCode)
                 {
                     string Result = await response.Content.ReadAsStringAsync();
-                    dynamic Serial;
-                    Serial = JsonConvert.DeserializeObject(Result);
+                    dynamic config;
+                    config = JsonConvert.DeserializeObject(Result);
 
-                    var NotifyOnOff = Serial.Active;
-                    var NotifyMax = Serial.MaxNotifyLimit;
+                    var NotifyOnOff = config.Active;
+                    var NotifyMax = config.MaxNotifyLimit;
                     // Each picker's handler sends both values, so the server's maximum is kept
                     // before either picker changes.
                     SharedLibrary.NotifyNumberMax = NotifyMax;
@@ -191,9 +191,9 @@ namespace Unlock
 
         public void HomePage(object sender, EventArgs args)
         {
-            MainPage MainPage = new MainPage();
-            NavigationPage.SetHasNavigationBar(MainPage, false);
-            App.Current.MainPage = new NavigationPage(MainPage);
+            MainPage mainPage = new MainPage();
+            NavigationPage.SetHasNavigationBar(mainPage, false);
+            App.Current.MainPage = new NavigationPage(mainPage);
         }
     }
 }

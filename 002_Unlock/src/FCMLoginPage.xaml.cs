@@ -91,7 +91,7 @@ namespace Unlock
                 {
                     // Both handlers send the same form fields, including cmd "FCMUnlock"; only the
                     // script name in the URL tells the server to reject or grant.
-                    var StringContent = new FormUrlEncodedContent(new[]
+                    var dataContent = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("account",SharedLibrary.NotifyAccount ),
                         new KeyValuePair<string, string>("cmd", "FCMUnlock"),
@@ -101,7 +101,7 @@ namespace Unlock
 
                     // SelectedHostUrl is joined by plain concatenation, so it must already end
                     // with a path separator.
-                    var response = await client.PostAsync(new System.Uri(SharedLibrary.SelectedHostUrl + "FCMRejectv1.php"), StringContent);
+                    var response = await client.PostAsync(new System.Uri(SharedLibrary.SelectedHostUrl + "FCMRejectv1.php"), dataContent);
                     var responseString = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
@@ -159,7 +159,7 @@ namespace Unlock
                 HttpClient client = new HttpClient();
                 try
                 {
-                    var StringContent = new FormUrlEncodedContent(new[]
+                    var dataContent = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("account",SharedLibrary.NotifyAccount ),
                         new KeyValuePair<string, string>("cmd", "FCMUnlock"),
@@ -167,7 +167,7 @@ namespace Unlock
                         new KeyValuePair<string, string>("tapID", SharedLibrary.TapID)
                     });
 
-                    var response = await client.PostAsync(new System.Uri(SharedLibrary.SelectedHostUrl + "FCMUnlockv1.php"), StringContent);
+                    var response = await client.PostAsync(new System.Uri(SharedLibrary.SelectedHostUrl + "FCMUnlockv1.php"), dataContent);
                     var responseString = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {

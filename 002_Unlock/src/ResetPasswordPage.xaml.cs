@@ -72,9 +72,7 @@ namespace Unlock
 			// This runs after the SharedLibrary value, so a saved "Account" property overrides it.
 			if (Application.Current.Properties.ContainsKey("Account"))
 			{
-				string auto_Account = Application.Current.Properties["Account"].ToString();
-				
-				AccountEntry.Text = auto_Account;
+				AccountEntry.Text = Application.Current.Properties["Account"].ToString();
 			}
         }
 
@@ -154,7 +152,7 @@ namespace Unlock
 		{
 			// The thread only posts work to the main thread. The animation itself runs on the UI
 			// thread as four 5-unit up-and-back hops.
-			Thread chengdata = new Thread(() =>
+			new Thread(() =>
 			{
 				Device.BeginInvokeOnMainThread(async () =>
 				{
@@ -167,22 +165,18 @@ namespace Unlock
 					await AccountEntry.TranslateTo(0, -5);
 					await AccountEntry.TranslateTo(0, 0);
 				});
-			});
-
-			chengdata.Start();
+			}).Start();
 		}
 
 		public void ResetButton()
 		{
-			Thread chengdata = new Thread(() =>
+			new Thread(() =>
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
 					ReqesutButton.IsEnabled = true;
 				});
-			});
-
-			chengdata.Start();
+			}).Start();
 		}
 
 		public void BioVerify(object sender, EventArgs e)

@@ -65,9 +65,9 @@ namespace Unlock
         {
             // Replaces the whole navigation stack with a fresh MainPage, so this page cannot be
             // reached by going back.
-            MainPage x = new MainPage();
-            NavigationPage.SetHasNavigationBar(x, false);
-            Xamarin.Forms.Application.Current.MainPage = new NavigationPage(x);
+            MainPage mainPage = new MainPage();
+            NavigationPage.SetHasNavigationBar(mainPage, false);
+            Xamarin.Forms.Application.Current.MainPage = new NavigationPage(mainPage);
         }
         public void CloseApp(object sender, EventArgs e) => System.Diagnostics.Process.GetCurrentProcess().CloseMainWindow();
 
@@ -144,8 +144,7 @@ namespace Unlock
                 });
 
                 var response = await client.PostAsync(new Uri(SharedLibrary.SelectedHostUrl + "BioConfiguration.php"), body);
-                string ConnectResult = await response.Content.ReadAsStringAsync();
-                string res = ConnectResult;
+                string res = await response.Content.ReadAsStringAsync();
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -161,9 +160,9 @@ namespace Unlock
                         // Persists BioPass and BioAccount so they survive an app restart.
                         await Xamarin.Forms.Application.Current.SavePropertiesAsync();
 
-                        MainPage x = new MainPage();
-                        NavigationPage.SetHasNavigationBar(x, false);
-                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(x);
+                        MainPage mainPage = new MainPage();
+                        NavigationPage.SetHasNavigationBar(mainPage, false);
+                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(mainPage);
                     });
                 }
                 else
@@ -171,9 +170,9 @@ namespace Unlock
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         await DisplayAlert(ConfigFail, ConfigFailDetail, OKText);
-                        MainPage x = new MainPage();
-                        NavigationPage.SetHasNavigationBar(x, false);
-                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(x);
+                        MainPage mainPage = new MainPage();
+                        NavigationPage.SetHasNavigationBar(mainPage, false);
+                        Xamarin.Forms.Application.Current.MainPage = new NavigationPage(mainPage);
                     });
                 }
             }
@@ -182,9 +181,9 @@ namespace Unlock
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     await DisplayAlert(ConfigFail, ConfigFailDetail, OKText);
-                    MainPage x = new MainPage();
-                    NavigationPage.SetHasNavigationBar(x, false);
-                    Xamarin.Forms.Application.Current.MainPage = new NavigationPage(x);
+                    MainPage mainPage = new MainPage();
+                    NavigationPage.SetHasNavigationBar(mainPage, false);
+                    Xamarin.Forms.Application.Current.MainPage = new NavigationPage(mainPage);
                 });
             }
         }
@@ -193,9 +192,9 @@ namespace Unlock
             MainThread.BeginInvokeOnMainThread(async () =>
             {
                 await DisplayAlert(ConfigFail, ConfigFailDetail, OKText);
-                MainPage x = new MainPage();
-                NavigationPage.SetHasNavigationBar(x, false);
-                Xamarin.Forms.Application.Current.MainPage = new NavigationPage(x);
+                MainPage mainPage = new MainPage();
+                NavigationPage.SetHasNavigationBar(mainPage, false);
+                Xamarin.Forms.Application.Current.MainPage = new NavigationPage(mainPage);
             });
         }
     }
